@@ -1,0 +1,49 @@
+using System.Configuration;
+
+namespace BXCMSSCHEDULER.My
+{
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "12.0.0.0")]
+    [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+    internal sealed class MySettings : global::System.Configuration.ApplicationSettingsBase
+    {
+        private static MySettings defaultInstance = ((MySettings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new MySettings())));
+
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public MySettings()
+        {
+        }
+
+        public static MySettings Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<global-password>")]
+        public string LOGON_NAME
+        {
+            get
+            {
+                return ((string)(this["LOGON_NAME"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
+        [global::System.Configuration.DefaultSettingValueAttribute("connectionString=\"Data Source=dbserver.example;Initial Catalog=BXCMS; Persist Security Info=T" +
+            "rue;User ID=<db-user>;Password=<db-password>\" providerName=\"System.Data.SqlClient; applicationN" +
+            "ame=BXCMSSCHEDULER;  Connect Timeout=120000\"")]
+        public string BXCMS
+        {
+            get
+            {
+                return ((string)(this["BXCMS"]));
+            }
+        }
+    }
+}
