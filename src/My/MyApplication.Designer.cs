@@ -5,7 +5,7 @@ namespace BXCMSSCHEDULER.My
     class MyApplication : Microsoft.VisualBasic.ApplicationServices.ConsoleApplicationBase
     {
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public MyApplication() : base(Microsoft.VisualBasic.ApplicationServices.AuthenticationMode.Windows)
+        public MyApplication() : base()
         {
         }
     }

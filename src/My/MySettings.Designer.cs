@@ -46,4 +46,16 @@ namespace BXCMSSCHEDULER.My
             }
         }
     }
+
+    // The Visual Basic My.Settings module: My.Settings is the default instance of MySettings.
+    internal static class MySettingsProperty
+    {
+        internal static MySettings Settings
+        {
+            get
+            {
+                return MySettings.Default;
+            }
+        }
+    }
 }
