@@ -65,8 +65,8 @@ namespace BXMCSDBLayer
         }
 
         // Sets the status of a content item, clearing its published flag for UNPUBLISHED and its
-        // deployed flag for UNDEPLOYED, and records who changed it. Returns the number of rows
-        // changed; null with err set on failure.
+        // deployed flag for UNDEPLOYED, and records who changed it. Returns the number of rows it
+        // matched; null with err set on failure.
         public static int? ChangeContentStatus(int content_id, int status, string op_usr_id, ref string err)
         {
             try
