@@ -38,6 +38,9 @@ namespace BXCMSSCHEDULER
 
                     foreach (sp_content_expireResult rec in rc)
                     {
+                        // Reset so that a failure message of the previous item does not mark this
+                        // item's steps as failed.
+                        err = "";
                         // An item can be both published and deployed; each state is reversed and
                         // counted separately.
                         if (rec.isPublished == true)

@@ -35,9 +35,7 @@ namespace BXCMSSCHEDULER.My
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
-        [global::System.Configuration.DefaultSettingValueAttribute("connectionString=\"Data Source=dbserver.example;Initial Catalog=BXCMS; Persist Security Info=T" +
-            "rue;User ID=<db-user>;Password=<db-password>\" providerName=\"System.Data.SqlClient; applicationN" +
-            "ame=BXCMSSCHEDULER;  Connect Timeout=120000\"")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=dbserver.example;Initial Catalog=BXCMS; Persist Security Info=True; Application Name=BXCMSSCHEDULER;  Connect Timeout=120000")]
         public string BXCMS
         {
             get

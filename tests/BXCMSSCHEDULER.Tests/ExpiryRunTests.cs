@@ -138,11 +138,22 @@ namespace BXCMSSCHEDULER.Tests
             Assert.Equal("0 items has been processed processed.", Run().Last());
         }
 
-        [Fact]
-        public void UnreachableDatabaseLogsTheFailureOnly()
+        // The database on a port nobody answers, or no BXCMS entry, so the default of MySettings
+        // (dbserver.example) is used.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void UnreachableDatabaseLogsTheFailureOnly(bool withoutSetting)
         {
             Load(PREV, PROD);
             Setting("BXCMS", db + ";Port=1");
+            if (withoutSetting)
+            {
+                string path = Path.Combine(dir, "BXCMSSCHEDULER.exe.config");
+                XDocument doc = XDocument.Load(path);
+                doc.Descendants("setting").Single(s => (string)s.Attribute("name") == "BXCMS").Remove();
+                doc.Save(path);
+            }
 
             Assert.Equal(new[] { "Unable to connect to any of the specified MySQL hosts." }, Run());
             Assert.Equal(new[] { "1 1 True True ", "2 1 True False ", "3 1 True True " }, Rows());
