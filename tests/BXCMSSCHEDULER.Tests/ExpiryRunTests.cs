@@ -55,15 +55,24 @@ namespace BXCMSSCHEDULER.Tests
             Directory.Delete(dir, true);
         }
 
-        // Reads a setting of the copied BXCMSSCHEDULER.exe.config, and writes it when value is not null.
-        private string Setting(string name, string value)
+        // Reads a setting of the copied BXCMSSCHEDULER.exe.config, writes it when value is not null,
+        // and removes the whole entry when remove is set.
+        private string Setting(string name, string value, bool remove = false)
         {
             string path = Path.Combine(dir, "BXCMSSCHEDULER.exe.config");
             XDocument doc = XDocument.Load(path);
-            XElement element = doc.Descendants("setting").Single(s => (string)s.Attribute("name") == name).Element("value");
+            XElement setting = doc.Descendants("setting").Single(s => (string)s.Attribute("name") == name);
+            XElement element = setting.Element("value");
             if (value != null)
             {
                 element.Value = value;
+            }
+            if (remove)
+            {
+                setting.Remove();
+            }
+            if (value != null || remove)
+            {
                 doc.Save(path);
             }
             return element.Value;
@@ -146,14 +155,7 @@ namespace BXCMSSCHEDULER.Tests
         public void UnreachableDatabaseLogsTheFailureOnly(bool withoutSetting)
         {
             Load(PREV, PROD);
-            Setting("BXCMS", db + ";Port=1");
-            if (withoutSetting)
-            {
-                string path = Path.Combine(dir, "BXCMSSCHEDULER.exe.config");
-                XDocument doc = XDocument.Load(path);
-                doc.Descendants("setting").Single(s => (string)s.Attribute("name") == "BXCMS").Remove();
-                doc.Save(path);
-            }
+            Setting("BXCMS", db + ";Port=1", withoutSetting);
 
             Assert.Equal(new[] { "Unable to connect to any of the specified MySQL hosts." }, Run());
             Assert.Equal(new[] { "1 1 True True ", "2 1 True False ", "3 1 True True " }, Rows());
