@@ -23,8 +23,7 @@ namespace BXCMSSCHEDULER.My
         {
             foreach (XElement elem in source)
             {
-                XElement temp1 = elem;
-                return temp1.Value;
+                return elem.Value;
             }
             return null;
         }
@@ -37,8 +36,7 @@ namespace BXCMSSCHEDULER.My
         {
             foreach (XElement elem in source)
             {
-                XElement temp1 = elem;
-                temp1.Value = value;
+                elem.Value = value;
                 break;
             }
         }
@@ -51,8 +49,7 @@ namespace BXCMSSCHEDULER.My
         {
             foreach (XElement elem in source)
             {
-                XElement temp1 = elem;
-                return (string)(temp1.Attribute(name));
+                return (string)(elem.Attribute(name));
             }
             return null;
         }
@@ -65,8 +62,7 @@ namespace BXCMSSCHEDULER.My
         {
             foreach (XElement elem in source)
             {
-                XElement temp1 = elem;
-                temp1.SetAttributeValue(name, value);
+                elem.SetAttributeValue(name, value);
                 break;
             }
         }
@@ -148,10 +144,7 @@ namespace BXCMSSCHEDULER.My
                             {
                                 // The two in-scope arrays are read in parallel by index, so
                                 // inScopeNs must be at least as long as inScopePrefixes.
-                                var prefCount = (inScopePrefixes.Length - 1);
-                                int i = 0;
-                                // prefCount is constant for the loop
-                                for (i = 0; i <= prefCount; ++i)
+                                for (int i = 0; i < inScopePrefixes.Length; ++i)
                                 {
                                     string prefix = inScopePrefixes[i];
                                     XNamespace ns2 = inScopeNs[i];
@@ -178,10 +171,7 @@ namespace BXCMSSCHEDULER.My
                                     // namespace, this copy is dropped. When the namespace differs,
                                     // it stays on the element to avoid clashing with the collected
                                     // one.
-                                    int acount = (attributes.Count - 1);
-                                    int i = 0;
-                                    // acount is constant for the loop
-                                    for (i = 0; i <= acount; ++i)
+                                    for (int i = 0; i < attributes.Count; ++i)
                                     {
                                         var attr = attributes[i];
                                         var attrName = attr.Name.LocalName;
