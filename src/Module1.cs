@@ -45,7 +45,7 @@ namespace BXCMSSCHEDULER
                         // counted separately.
                         if (rec.isPublished == true)
                         {
-                            p = BXMCSDBLayer.PI.ChangeContentStatus(rec.content_id, 7 /* UNPUBLISHED */ , op_usr_id, ref err);
+                            p = BXMCSDBLayer.PI.ChangeContentStatus(rec.content_id, BXMCSDBLayer.PI.UNPUBLISHED, op_usr_id, ref err);
                             if (p == null)
                             {
                                 Module1.LogEntry(err);
@@ -69,7 +69,7 @@ namespace BXCMSSCHEDULER
                         err = "";
                         if (rec.isDeployed == true)
                         {
-                            p = BXMCSDBLayer.PI.ChangeContentStatus(rec.content_id, 11 /* UNDEPLOYED */ , op_usr_id, ref err);
+                            p = BXMCSDBLayer.PI.ChangeContentStatus(rec.content_id, BXMCSDBLayer.PI.UNDEPLOYED, op_usr_id, ref err);
                             if (p == null)
                             {
                                 Module1.LogEntry(err);

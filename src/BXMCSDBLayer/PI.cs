@@ -19,8 +19,8 @@ namespace BXMCSDBLayer
     // The CMS database, reached through the BXCMS connection string setting.
     public static class PI
     {
-        private const int UNPUBLISHED = 7;
-        private const int UNDEPLOYED = 11;
+        public const int UNPUBLISHED = 7;
+        public const int UNDEPLOYED = 11;
 
         private static MySqlConnection Connect()
         {
