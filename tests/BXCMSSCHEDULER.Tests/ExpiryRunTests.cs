@@ -55,8 +55,8 @@ namespace BXCMSSCHEDULER.Tests
             Directory.Delete(dir, true);
         }
 
-        // Reads a setting of the copied BXCMSSCHEDULER.exe.config, writes it when value is not null,
-        // and removes the whole entry when remove is set.
+        // Reads a setting of the copied BXCMSSCHEDULER.exe.config, and writes it when value is not null
+        // or, when remove is also set, removes the whole entry instead.
         private string Setting(string name, string value, bool remove = false)
         {
             string path = Path.Combine(dir, "BXCMSSCHEDULER.exe.config");
@@ -66,13 +66,10 @@ namespace BXCMSSCHEDULER.Tests
             if (value != null)
             {
                 element.Value = value;
-            }
-            if (remove)
-            {
-                setting.Remove();
-            }
-            if (value != null || remove)
-            {
+                if (remove)
+                {
+                    setting.Remove();
+                }
                 doc.Save(path);
             }
             return element.Value;
